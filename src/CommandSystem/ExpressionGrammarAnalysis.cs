@@ -233,14 +233,20 @@ namespace BRABEREN.CommandSystem
             {
                 case TokenType.FUNCTION:
                     {
-                        // Functions other than CATENATE take one operand; LAST and UNDEFINED fall
-                        // to default and are dropped without changing expressionStack.
+                        // Functions other than CATENATE take one operand; UNDEFINED falls to default
+                        // and is dropped without changing expressionStack.
                         switch ((FunctionType)exp.value)
                         {
                             case FunctionType.FIRST:
                                 {
                                     var expression = this.expressionStack.Pop();
                                     this.expressionStack.Push(new FirstInterpreter(expression));
+                                    break;
+                                }
+                            case FunctionType.LAST:
+                                {
+                                    var expression = this.expressionStack.Pop();
+                                    this.expressionStack.Push(new LastInterpreter(expression));
                                     break;
                                 }
                             case FunctionType.CUMSUM:

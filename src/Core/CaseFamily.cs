@@ -55,7 +55,7 @@ namespace BRABEREN.Core
         /// </summary>
         internal void AddDerivativeCase(NumericalSimulationCase nsc) 
         {
-            if (nsc.Category == SimulationCaseCategory.Base)
+            if (nsc.Category == CaseType.BaseCase)
             {
                 throw new Exception("Only derived case can be added.");
             }
@@ -68,7 +68,7 @@ namespace BRABEREN.Core
         /// </summary>
         internal void Evolution(NumericalSimulationCase newBaseCase)
         {
-            if (newBaseCase.Category != SimulationCaseCategory.Base)
+            if (newBaseCase.Category != CaseType.BaseCase)
             {
                 throw new Exception("Only base case can be evolution.");
             }

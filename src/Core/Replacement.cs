@@ -74,12 +74,12 @@ namespace BRABEREN.Core
         }
 
         /// <summary>
-        /// Returns at once while a replacement is pending; it only acts when nothing is stored in
-        /// originDataInDb.
+        /// Brings back the value that Replace set aside; without a pending replacement it changes
+        /// nothing.
         /// </summary>
         public void Restore()
         {
-            if (IsReplaced()) return;
+            if (!IsReplaced()) return;
             data = originDataInDb;
             originDataInDb = default;
         }

@@ -1,5 +1,6 @@
 using BRABEREN.Utils;
 using System;
+using System.Linq;
 
 namespace BRABEREN.GridSystem
 {
@@ -47,6 +48,8 @@ namespace BRABEREN.GridSystem
             Core.CornerPointGrid((uint)Nx, (uint)Ny, (uint)Nz);
             Core.ConstructFromEclipsePillarFormat(coord, zcorn);
             Core.TakeoverFromCppCore();
+            IsValid = Enumerable.Repeat(true, Nx * Ny * Nz).ToArray();
+            AdjacentCellsRecollect();
         }
         public void Construction(int[] isValid, double[] nodeCoordinates, uint[] focusdCell2NodeIndex)
         {
@@ -60,6 +63,9 @@ namespace BRABEREN.GridSystem
             Core.SparseGridCompression(isValid);
 
             Console.WriteLine("    -- 网格压缩完成，准备将数据提到c#中来...");
+            Core.TakeoverFromCppCore();
+            IsValid = isValid.Select(flag => flag != 0).ToArray();
+            AdjacentCellsRecollect();
 
             Core.NumberOfCells = Core.FocusdCellsCount();//当只有部分网格是上用户指定的对象时，才区别
 

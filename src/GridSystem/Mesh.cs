@@ -72,6 +72,7 @@ namespace BRABEREN.GridSystem
             this.attributes = attributes;
             this.IsSubMesh = IsSubMesh;
             this.serialNumber = SerialNumberGenerator.GetNew();
+            this.coveredBy = new List<int>(new int[Geometry.CellCount]);
         }
 
         #endregion

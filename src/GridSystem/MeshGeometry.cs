@@ -71,6 +71,24 @@ namespace BRABEREN.GridSystem
             cell1Idx = AdjacentCellsOfBorders[twiceInt];
             cell2Idx = AdjacentCellsOfBorders[++twiceInt];//满足某内存数据的顺序存取要求
         }
+        /// <summary>
+        /// Fills AdjacentCellsOfBorders from the taken-over topology: each internal border (a
+        /// half-border and its twin, counted once) gives the global cells on its two sides.
+        /// </summary>
+        protected void AdjacentCellsRecollect()
+        {
+            var twins = Core.HalfBorder2TwinsArray;
+            var cells = Core.HalfBorder2CellsArray;
+            AdjacentCellsOfBorders = new List<int>();
+            for (uint halfBorder = 0; twins != null && halfBorder < twins.Length; halfBorder++)
+            {
+                if (twins[halfBorder] != uint.MaxValue && halfBorder < twins[halfBorder])
+                {
+                    AdjacentCellsOfBorders.Add((int)cells[halfBorder]);
+                    AdjacentCellsOfBorders.Add((int)cells[twins[halfBorder]]);
+                }
+            }
+        }
         #endregion
         #region IIdentity 
 

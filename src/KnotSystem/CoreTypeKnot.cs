@@ -38,6 +38,8 @@ namespace BRABEREN.KnotSystem
         private T[] data;
         private T[] data_default = null;
 
+        internal T[] GetArrayRef() { return data; }
+
         public int Count { get { return data == null ? 0 : data.Length; } }
 
         public void Fill(int number, T val)
@@ -685,6 +687,8 @@ namespace BRABEREN.KnotSystem
         public ParameterString(string name) : base(name) { }
 
         private string[] data;
+
+        internal string[] GetArrayRef() { return data; }
 
         public int Count { get { return data == null ? 0 : data.Length; } }
 

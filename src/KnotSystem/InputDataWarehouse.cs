@@ -84,6 +84,11 @@ namespace BRABEREN.KnotSystem
         public bool IsSection => false;
 
         /// <summary>
+        /// The warehouse's own dirty flag for the database, apart from the knots' edit markers.
+        /// </summary>
+        public new bool Modified { get; set; }
+
+        /// <summary>
         /// 给有交互关系的Panel的list
         /// </summary>
         public List<Panel> InteractablePanel

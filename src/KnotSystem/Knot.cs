@@ -152,12 +152,13 @@ namespace BRABEREN.KnotSystem
 
 
         /// <summary>
-        /// Collects reasons from this node if it is not itself listed as incomplete; otherwise
-        /// descends into every child, so Children must not be null in that branch.
+        /// Collects reasons from this node if it is itself listed as incomplete; otherwise
+        /// descends into every child, of which only the incomplete ones add reasons.
         /// </summary>
         public void IncorrectReasons(ref List<string> incorrectReasons)
         {
-            if (!incompList.Contains(this))
+            if (incompList == null) return;
+            if (incompList.Contains(this))
             {
                 incorrectReasons.AddRange(this.SelfIncorrectReasons);
             }

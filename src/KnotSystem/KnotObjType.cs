@@ -20,6 +20,7 @@ namespace BRABEREN.KnotSystem
         PARAMDOUBLE,
         PARAMTABLE,
         VARIBALE,
-        UNCLASSIFIED  // 通配
+        UNCLASSIFIED,  // 通配
+        NULL
     }
 }

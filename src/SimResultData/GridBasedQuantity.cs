@@ -24,13 +24,13 @@ namespace BRABEREN.SimResultData
         /// The limits widen as frames arrive and never shrink; a frame with no values (Count 0)
         /// leaves them unchanged.
         /// </summary>
-        protected void LimitsRecalculate(Quantity newFrame)
+        protected void LimitsRecalculate(Quantity newFrame, bool isFirstFrame)
         {
             var lower = newFrame.MinValue;
             var upper = newFrame.MaxValue;
             // The first frame replaces the 0..1 placeholder limits outright instead of being
             // merged with them.
-            if (Count == 1)
+            if (isFirstFrame)
             {
                 // The first frame's Measurement objects themselves become the limits, so later
                 // SetSI calls write into them.
@@ -75,7 +75,7 @@ namespace BRABEREN.SimResultData
             dataSegmentMeausurement.SetInUnit(dataSegment, qi.importUnitId);
             MeshProperty frame = new MeshPropertyActual(qi, dataSegmentMeausurement);
             props.Add(new Replacement<MeshProperty>(frame));
-            LimitsRecalculate(frame);
+            LimitsRecalculate(frame, Count == 1);
             Modified = true;
         }
         internal override void Clear()
@@ -169,7 +169,7 @@ namespace BRABEREN.SimResultData
                     CreatDataStructure();
                 }
                 // The limits cover only the frames requested so far, not all steps.
-                LimitsRecalculate(property);
+                LimitsRecalculate(property, VirtualPropsDic.Count == 1);
             }
             return VirtualPropsDic[index];
         }

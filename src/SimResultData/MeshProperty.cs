@@ -137,6 +137,11 @@ namespace BRABEREN.SimResultData
                 }
                 Extended.GetSI(out double[] val);
                 data.SetSI(val);
+                if (val != null)
+                {
+                    MinValue.SetSI(val.Min());
+                    MaxValue.SetSI(val.Max());
+                }
                 return true;
             }
             catch (Exception)

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BRABEREN.Core;
-using BRABEREN.FormatIO;
 using BRABEREN.KnotSystem;
 using BRABEREN.Management;
 using BRABEREN.UnitSystem;
 using BRABEREN.Utils;
-using static BRABEREN.SimResultData.BaseGridDataStructure;
 
 namespace BRABEREN.SimResultData
 {

@@ -81,6 +81,11 @@ namespace BRABEREN.UnitSystem
             dimensions_names.Add(dim.Name);
         }
 
+        public List<string> getUnitList()
+        {
+            return dimensions_names;
+        }
+
         internal Dimension getDimension(short unitId)
         {
             return dimensions[unitId];

@@ -9,7 +9,7 @@ namespace BRABEREN.Utils
     /// <summary>
     /// 方法类，内含一些静态的扩展方法，可以用于一般常见层面的运用
     /// </summary>
-    public class Method
+    public static class Method
     {
 
         #region 通用
@@ -19,7 +19,7 @@ namespace BRABEREN.Utils
         /// <typeparam name="T"></typeparam>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static T DeepCopyByBinary<T>(T obj)
+        public static T DeepCopyByBinary<T>(this T obj)
         {
             // The copy is a full serialize/deserialize round trip, so every object reachable from
             // obj must be marked [Serializable] or Serialize throws.
