@@ -44,5 +44,13 @@ class Program
         loaded.GetTime().GetDates(out DateTime[] dates);
         Console.WriteLine($"read back: {dates.Length} time steps, the last on {dates[1]:yyyy-MM-dd}");
         Directory.Delete(folder, true);
+
+        // One cell, 100 by 50 by 10, under straight pillars.
+        var grid = new CornerPointGrid(1, 1, 1);
+        var coord = new double[] { 0, 0, 1000, 0, 0, 1010, 100, 0, 1000, 100, 0, 1010,
+                                   0, 50, 1000, 0, 50, 1010, 100, 50, 1000, 100, 50, 1010 };
+        grid.Construction(coord, new double[] { 1000, 1000, 1000, 1000, 1010, 1010, 1010, 1010 });
+        grid.Core.GetCpgCellCenter(0, 0, 0, out double x, out double y, out double z);
+        Console.WriteLine($"grid of {grid.CellCount} cell, centre at ({x}, {y}, {z})");
     }
 }
