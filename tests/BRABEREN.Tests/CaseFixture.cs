@@ -6,6 +6,10 @@ using BRABEREN.KnotSystem;
 using BRABEREN.Management;
 using BRABEREN.SimResultData;
 using BRABEREN.UnitSystem;
+using Xunit;
+
+// The registries and the measures' default units are static: no test runs beside another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BRABEREN.Tests
 {

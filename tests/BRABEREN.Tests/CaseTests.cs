@@ -38,6 +38,7 @@ namespace BRABEREN.Tests
             var derived = Derived(baseCase);
             var clone = derived.In;
             clone.Desk.Label.Value = "south";
+            System.Threading.Thread.Sleep(2);
 
             var well = new Well();
             well.Modified = false;

@@ -5,9 +5,6 @@ using BRABEREN.UnitSystem;
 using BRABEREN.Utils;
 using Xunit;
 
-// The registries and the measures' default units are static: no test runs beside another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace BRABEREN.Tests
 {
     /// <summary>Resolves variable names from a dictionary, as a caller's inquirer would.</summary>
