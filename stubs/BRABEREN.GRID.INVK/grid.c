@@ -114,7 +114,7 @@ static BraberenGridArray make_array(uint32_t type, uint32_t count, size_t itemSi
     a.Type = type;
     a.Count = count;
     a.ClearNeeded = 1;
-    a.DataPtr = malloc(count ? count * itemSize : 1);
+    a.DataPtr = count ? malloc(count * itemSize) : NULL; /* C# frees only what it counts */
     return a;
 }
 

@@ -273,11 +273,11 @@ namespace BRABEREN.Tests
             var info = Oil;
             info.isIsolated = true;
             result.AddQuantity(new StatisticsQuantityVirtual(info, "SDCA:WELL:P1:RATE:OIL+SDCA:WELL:P1:RATE:WATER"));
-            var sum = new StatisticsQuantityVirtual(info, "SDCA:WELL:P1:RATE:OIL-SDCA:WELL:P1:RATE:WATER");
-            result.AddQuantity(sum);
+            var difference = new StatisticsQuantityVirtual(info, "SDCA:WELL:P1:RATE:OIL-SDCA:WELL:P1:RATE:WATER");
+            result.AddQuantity(difference);
             Assert.Equal(4, result.GetQuantitiesFullname().Length);
             Assert.Equal(3, result.GetRealQuantitiesFullname().Length);
-            Assert.Equal(new double[] { 1e6, 2e6 }, SI(sum));
+            Assert.Equal(new double[] { 1e6, 2e6 }, SI(difference));
 
             Assert.True(result.RemoveQuantity(info.fullname));
             Assert.False(result.RemoveQuantity(info.fullname));
