@@ -108,6 +108,15 @@ static const int EDGE[12][2] = {
     {0, 4}, {1, 5}, {2, 6}, {3, 7},
 };
 
+/* The cell edge along side v of a face, from corner FACE[face][v] to the next one. */
+static int edge_of_side(int face, int v)
+{
+    int p = FACE[face][v], q = FACE[face][(v + 1) % 4];
+    for (int e = 0; e < 12; e++)
+        if ((p == EDGE[e][0] && q == EDGE[e][1]) || (p == EDGE[e][1] && q == EDGE[e][0])) return e;
+    return -1;
+}
+
 static BraberenGridArray make_array(uint32_t type, uint32_t count, size_t itemSize)
 {
     BraberenGridArray a;
@@ -363,27 +372,21 @@ BraberenGeneralizedGridDataMembers Takeover(void *grid)
         uint32_t cell = g->focus2global[f];
         c2hs[f] = f * 6;
         memcpy(nodes + f * 24, g->corners + cell * 24, 24 * sizeof(double));
+        int borders[12] = {0}; /* half-borders found so far along each edge */
         for (int e = 0; e < 12; e++) {
-            uint32_t id = f * 12 + e, n = 0;
+            uint32_t id = f * 12 + e;
             e2n[id * 2] = f * 8 + EDGE[e][0];
             e2n[id * 2 + 1] = f * 8 + EDGE[e][1];
             e2hbs[id] = id * 2;
-            for (int face = 0; face < 6; face++)
-                for (int v = 0; v < 4; v++) {
-                    int p = FACE[face][v], q = FACE[face][(v + 1) % 4];
-                    if ((p == EDGE[e][0] && q == EDGE[e][1]) || (p == EDGE[e][1] && q == EDGE[e][0]))
-                        e2hb[id * 2 + n++] = f * 6 + face;
-                }
         }
         for (int face = 0; face < 6; face++) {
             uint32_t hb = f * 6 + face;
             hb2c[hb] = cell;
             hb2es[hb] = hb * 4;
             for (int v = 0; v < 4; v++) {
-                int p = FACE[face][v], q = FACE[face][(v + 1) % 4];
-                for (int e = 0; e < 12; e++)
-                    if ((p == EDGE[e][0] && q == EDGE[e][1]) || (p == EDGE[e][1] && q == EDGE[e][0]))
-                        hb2e[hb * 4 + v] = f * 12 + e;
+                int e = edge_of_side(face, v);
+                hb2e[hb * 4 + v] = f * 12 + e;
+                e2hb[(f * 12 + e) * 2 + borders[e]++] = hb;
             }
         }
     }
@@ -463,11 +466,7 @@ BraberenGridHalfBordersGeometry GetHalfBordersGeometry(void *grid, uint32_t Coun
             vx[m * 4 + n] = p[0];
             vy[m * 4 + n] = p[1];
             vz[m * 4 + n] = p[2];
-            int q = v[(n + 1) % 4];
-            int forward = 0;
-            for (int e = 0; e < 12; e++)
-                if (EDGE[e][0] == v[n] && EDGE[e][1] == q) forward = 1;
-            dir[m * 4 + n] = forward ? 1 : -1;
+            dir[m * 4 + n] = EDGE[edge_of_side(hb % 6, n)][0] == v[n] ? 1 : -1;
         }
     }
     start[Count] = Count * 4;
