@@ -34,16 +34,37 @@ namespace BRABEREN.CommandSystem
             // Starting as true lets a leading minus be treated as unary, so "-3" becomes "0 - 3".
             bool TheLastTokenWasOperator = true;  // 假装表达式中光标前的所有被过滤掉的Token都是运算符
             List<Token> amendedExpressions = new List<Token>();
+            // Bracket depths at which a bracket opened before a minus after an operator is closed.
+            Stack<int> pendingClosures = new Stack<int>();
+            int depth = 0;
             foreach (var token in expressions)
             {
                 // 若认为前次Token是运算符，并且当前Token是负号（一元运算符），
                 // 则在该负号前补充一个功能为0的项
                 if (TheLastTokenWasOperator && token.type == TokenType.OPERATOR && (CalcOperator)token.value == CalcOperator.SUB)
                 {
+                    // After an operator the negated operand is bracketed, so "2/-4*2" is read as
+                    // "2/(0-4)*2".
+                    if (amendedExpressions.Count != 0 && amendedExpressions.Last().type == TokenType.OPERATOR)
+                    {
+                        amendedExpressions.Add(new Token(TokenType.DELIMITER, CalcOperator.LEFT_BRACKET));
+                        pendingClosures.Push(depth);
+                    }
                     amendedExpressions.Add(new Token(TokenType.NUMBER, 0.0));
                 }
 
                 amendedExpressions.Add(token);
+
+                // An operand that ends at the depth of a pending bracket closes that bracket.
+                if (token.type == TokenType.DELIMITER && (CalcOperator)token.value == CalcOperator.LEFT_BRACKET) depth++;
+                bool closing = token.type == TokenType.DELIMITER && (CalcOperator)token.value == CalcOperator.RIGHT_BRACKET;
+                if (closing) depth--;
+                if (closing || token.type == TokenType.NUMBER || token.type == TokenType.VARIABLE)
+                    while (pendingClosures.Count != 0 && pendingClosures.Peek() == depth)
+                    {
+                        pendingClosures.Pop();
+                        amendedExpressions.Add(new Token(TokenType.DELIMITER, CalcOperator.RIGHT_BRACKET));
+                    }
 
                 // 判断刚刚添加进列表的token是否为需要判断的TokenType类型，并使用论断更新TheLastTokenWasOperator
                 if (token.type == TokenType.DELIMITER)
@@ -61,9 +82,8 @@ namespace BRABEREN.CommandSystem
                 }
                 else
                 { 
-                    // After an operator the flag is still cleared, so "2*-3" gets no zero
-                    // inserted.
-                    TheLastTokenWasOperator = false;
+                    // After an operator a minus is unary, so "2*-3" gets a zero inserted.
+                    TheLastTokenWasOperator = token.type == TokenType.OPERATOR;
                 }
             }
 

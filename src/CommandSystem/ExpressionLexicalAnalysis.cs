@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Linq;
 using System.Collections.Generic;
@@ -183,10 +184,9 @@ namespace BRABEREN.CommandSystem
             this.sb = new StringBuilder(512);
         }
         /// <summary>
-        /// Also returned by read() when the queue is empty, so a literal "$" in the input ends the
-        /// stream early.
+        /// Returned by read() when the queue is empty; a noncharacter, so no input text holds it.
         /// </summary>
-        private static readonly char TERMINATOR = '$';
+        private static readonly char TERMINATOR = '\uFFFF';
         /// <summary>
         /// Means no pending character, so the next call must read one.
         /// </summary>
@@ -318,9 +318,8 @@ namespace BRABEREN.CommandSystem
                     break;
                 }
             }
-            // double.Parse uses the current culture, so a culture with comma decimals would reject
-            // "1.5".
-            return new Token(TokenType.NUMBER, double.Parse(sb.ToString()));
+            // The invariant culture reads "." as the decimal mark whatever the current culture is.
+            return new Token(TokenType.NUMBER, double.Parse(sb.ToString(), CultureInfo.InvariantCulture));
         }
 
         /// <summary>

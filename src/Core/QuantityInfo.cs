@@ -148,7 +148,7 @@ namespace BRABEREN.Core
             quantityInfo.propertyClass = mparse[3];
             quantityInfo.propertyName = mparse[4];
             // Parts beyond the sixth are ignored.
-            quantityInfo.additionalTags = mparse.Length == 6 ? mparse[5].Split('|').ToList() : null;
+            quantityInfo.additionalTags = mparse.Length >= 6 ? mparse[5].Split('|').ToList() : null;
 
             return quantityInfo;
         }

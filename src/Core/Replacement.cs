@@ -68,7 +68,8 @@ namespace BRABEREN.Core
             else
             {
                 State = DataPersistenceState.InMemoryOnly;
-                originDataInDb = data;
+                // Read through Value, so a stored value not loaded yet is loaded and set aside.
+                originDataInDb = Value;
                 data = newData;
             }
         }

@@ -297,7 +297,10 @@ namespace BRABEREN.KnotSystem
             }
             set
             {
-                if (value == null || value.Rows.Count == 0)
+                // The empty last row that the getter adds for new entries holds no data.
+                int rows = value == null ? 0 : value.Rows.Count;
+                if (rows > 0 && value.Rows[rows - 1].ItemArray.All(cell => cell is DBNull)) rows--;
+                if (rows == 0)
                 {
                     RowCount = 0;
                     for (int i = 0; i < ColumnCount; i++)
@@ -305,7 +308,7 @@ namespace BRABEREN.KnotSystem
                 }
                 else
                 {
-                    RowCount = value.Rows.Count;
+                    RowCount = rows;
                     double[] temp = new double[RowCount];
                     for (int j = 0; j < ColumnCount; j++)
                     {

@@ -464,6 +464,7 @@ namespace BRABEREN.KnotSystem
         {
             // Copied first because each removal edits variList; each node removes itself, which
             // also updates every ancestor.
+            if (variList == null) return;
             var color = variList.ToArray();
             foreach(var knot in color)
             {
@@ -680,8 +681,10 @@ namespace BRABEREN.KnotSystem
             {
                 //无论Server还是Client，都会用到本方法撤销Section的编辑操作，一般来说，Section则会一直保持原始值不进行编辑
                 var parent0 = this.Parent;
+                // The source is found through the parents, so it is looked up before detaching.
+                var source = this.SourceBuffer;
                 this.Parent = null;
-                this.SourceBuffer.DeepCopyByBinary().Parent = parent0;
+                source.DeepCopyByBinary().Parent = parent0;
                 return;
             }
             else

@@ -272,7 +272,7 @@ namespace BRABEREN.KnotSystem
             if (enumCountMax == 0) return false;
 
             // 各个枚举型变量的枚举数不相同
-            for (int i = 1; i < enumCountList.Count; i++)
+            for (int i = 0; i < enumCountList.Count; i++)
                 if (enumCountList[i] != enumCountMax) return false;
 
             return true;

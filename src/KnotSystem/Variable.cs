@@ -85,8 +85,8 @@ namespace BRABEREN.KnotSystem
         {
             get { return isSuppressed; }
             // Assigning the current value returns early, so no change or notification is raised
-            // for it.
-            set { if (isSuppressed == value) return; isSuppressed = value; ChangeDetected(); PropertyChangedNotify("IsSuppressed"); }
+            // for it; a change re-runs Validation, which a suppressed variable always passes.
+            set { if (isSuppressed == value) return; isSuppressed = value; ChangeDetected(); Validation(); PropertyChangedNotify("IsSuppressed"); }
         }
 
         public bool IsSampling
@@ -327,10 +327,11 @@ namespace BRABEREN.KnotSystem
             #region string
             var currenUnitId = DefaultUnitId;
 
-            // Bounds are compared as formatted strings, with NaN written as "NaN". Two unset
-            // bounds therefore count as equal, which a direct double comparison would not.
-            string currentValue = Method.Number2String(RangeMax, "NaN");
-            string anotherValue = Method.Number2String(a.RangeMax, "NaN");
+            // Bounds are compared in the default unit as formatted strings, with NaN written as
+            // "NaN". Two unset bounds therefore count as equal, which a direct double comparison
+            // would not.
+            string currentValue = Method.Number2String(MeasureObject.getData(rangeMaxSI, currenUnitId), "NaN");
+            string anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMaxSI, currenUnitId), "NaN");
 
             if (string.Equals(currentValue, anotherValue) == false)
             {
@@ -346,8 +347,8 @@ namespace BRABEREN.KnotSystem
                     return E;
                 }
             }
-            currentValue = Method.Number2String(RangeMin, "NaN");
-            anotherValue = Method.Number2String(a.RangeMin, "NaN");
+            currentValue = Method.Number2String(MeasureObject.getData(rangeMinSI, currenUnitId), "NaN");
+            anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMinSI, currenUnitId), "NaN");
             if (string.Equals(currentValue, anotherValue)== false)
             {
                 E = false;
@@ -372,10 +373,9 @@ namespace BRABEREN.KnotSystem
                     return E;
                 }
             }
-            // Null and empty enum arrays both pass through EnumValues as null, so they compare as
-            // equal.
-            currentValue = Method.NumberArray2String(EnumValues, "NaN");
-            anotherValue = Method.NumberArray2String(a.EnumValues, "NaN");
+            // Null and empty enum arrays both give an empty string, so they compare as equal.
+            currentValue = Method.NumberArray2String(enumValuesSI?.Select(x => MeasureObject.getData(x, currenUnitId)).ToArray(), "NaN");
+            anotherValue = Method.NumberArray2String(a.enumValuesSI?.Select(x => a.MeasureObject.getData(x, currenUnitId)).ToArray(), "NaN");
             if (string.Equals(currentValue, anotherValue)==false)
             {
                 E = false;

@@ -15,10 +15,6 @@ namespace BRABEREN.TimeSeriesData
     public class TimeSeries<T> : TimeSeriesBase where T : class, ISimbaEvent, IEquatable<T>
     {
         private SortedList<T, System.DateTime> events;//时序数据仓
-        /// <summary>
-        /// The comparer truncates the difference to whole seconds, so two events less than a second
-        /// apart with different Ids are ordered by Id, not by their sub-second times.
-        /// </summary>
         private static TriggertimeComparer timeComparer = new TriggertimeComparer(); //时间比较器
 
         #region 公有属性
@@ -73,7 +69,7 @@ namespace BRABEREN.TimeSeriesData
         public void Add(T evt)
         {
             // SortedList throws on a key that compares equal to an existing one, so two events
-            // with the same whole-second time and the same Id cannot both be added.
+            // with the same time and the same Id cannot both be added.
             events.Add(evt, evt.TimeStamp);
         }
 
@@ -309,7 +305,7 @@ namespace BRABEREN.TimeSeriesData
     {
         public int Compare(ISimbaEvent x, ISimbaEvent y)
         {
-            long dt = (long)(x.TimeStamp - y.TimeStamp).TotalSeconds;
+            long dt = (x.TimeStamp - y.TimeStamp).Ticks;
             dt = dt == 0 ? x.Id - y.Id : dt;
             // The result is reduced to -1, 0 or 1, so a long difference is never narrowed into
             // int.

@@ -138,7 +138,9 @@ namespace BRABEREN.Tests
         public readonly Dictionary<string, Measurement> Observed = new Dictionary<string, Measurement>();
 
         public override void HookUp2Buffer() => AddCache(this);
-        public override object DbInfo => null;
+        public object Db;
+
+        public override object DbInfo => Db;
         public override List<object> GetInnerReplacement(Initiator purpose = Initiator.INNEROP) => new List<object>();
 
         protected override void KnotTreeConnect()

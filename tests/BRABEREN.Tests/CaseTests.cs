@@ -4,6 +4,7 @@ using System.Linq;
 using BRABEREN.Core;
 using BRABEREN.KnotSystem;
 using BRABEREN.Management;
+using BRABEREN.Management.Software;
 using BRABEREN.Utils;
 using Xunit;
 
@@ -67,6 +68,23 @@ namespace BRABEREN.Tests
             Assert.Empty(derived.DifferencesRecollect());
         }
 
+        [Fact]
+        public void EditsAreRejectedAgainstASourceReadFromTheStore()
+        {
+            using var db = new DbFolder();
+            var baseCase = BaseCase();
+            var derived = Derived(baseCase);
+            DbService.AddObject(baseCase.In.Desk.SerialNumber, baseCase.In.Desk, db.Path);
+            derived.In.Desk.Layers.Value = 7;
+            var copy = (Input)derived.Input.DeepCopyByBinary();
+            copy.Db = db.Path;
+            Knot.CleanUp();
+
+            copy.Desk.RejectModis();
+            Assert.Equal(0, copy.Desk.ModificationsCount);
+            Assert.Equal(3, copy.Desk.Children.OfType<Parameter<int>>().Single(k => k.Name == "LAYERS").Value);
+        }
+
         private static Study WithEnumerations(double[] perm, double[] skin)
         {
             var study = BaseCase();
@@ -90,6 +108,11 @@ namespace BRABEREN.Tests
 
             study.In.Desk.Skin.EnumValues = new double[] { 1, 2, 3 };
             Assert.False(study.VariableCheck(out count));
+            study.In.Desk.Perm.EnumValues = new[] { 1e-12, 2e-12, 3e-12 };
+            study.In.Desk.Skin.EnumValues = new double[] { 1, 2 };
+            Assert.False(study.VariableCheck(out count));
+            study.In.Desk.Perm.EnumValues = new[] { 1e-12, 2e-12 };
+            study.In.Desk.Skin.EnumValues = new double[] { 1, 2, 3 };
             study.In.Desk.Skin.IsSuppressed = true;
             Assert.True(study.VariableCheck(out count));
             Assert.Equal(2, count);

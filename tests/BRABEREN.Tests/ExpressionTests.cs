@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BRABEREN.CommandSystem;
 using BRABEREN.UnitSystem;
 using Xunit;
@@ -22,10 +23,28 @@ namespace BRABEREN.Tests
         [InlineData("2*(7-(1+2))", 8)]
         [InlineData("-3+5", 2)]
         [InlineData("2*(-3)", -6)]
+        [InlineData("2*-3", -6)]
+        [InlineData("2/-4*2", -1)]
+        [InlineData("1--2", 3)]
         [InlineData(" 1.5e1 + 2 ", 17)]
         public void OperatorsFollowPrecedenceAndBrackets(string command, double expected)
         {
             Assert.Equal(new[] { expected }, Run(command));
+        }
+
+        [Fact]
+        public void NumbersReadTheSameUnderACommaDecimalCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(new[] { 1.5 }, Run("1.5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

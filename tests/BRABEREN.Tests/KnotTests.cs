@@ -61,6 +61,12 @@ namespace BRABEREN.Tests
             Assert.Equal(1, input.IncomplicationsCount);
             input.Validation();
             Assert.Equal(0, input.IncomplicationsCount);
+
+            input.ClearVaris();
+            desk.Perm.Activate();
+            input.ClearVaris();
+            Assert.Equal(0, input.VariablesCount);
+            Assert.Equal(0, desk.Perm.VariablesCount);
         }
 
         [Fact]

@@ -112,6 +112,8 @@ namespace BRABEREN.Tests
             Assert.Equal(200.0, dt.Rows[1]["DEPTH"]);
             Assert.Equal(DBNull.Value, dt.Rows[2]["PRES"]);
             Assert.Equal(1, derived.Input.ModificationsCount);
+            table.DataTable = table.DataTable;
+            Assert.Equal(new double[] { 100, 20, 200, 21 }, table.Value);
 
             table.ResetUnitId(0, 4); // ft
             Assert.Equal(100 / 0.3048, table.Value[0], 9);

@@ -109,6 +109,16 @@ namespace BRABEREN.Tests
             Assert.Equal(other.SerialNumber, stored.Key);
             Assert.False(stored.IsReplaced());
             Assert.Throws<Exception>(() => stored.Value = original);
+
+            // Replaced before the stored value is read back: the stored one is set aside.
+            var kept = new Replacement<SimResult<Quantity>>(original);
+            kept.SetDataBaseInformation(db.Path);
+            kept.DumpOut(Initiator.SaveInDb, DataPersistenceState.Formal, db.Path);
+            kept.Discard();
+            kept.Replace(Result());
+            Assert.True(kept.IsReplaced());
+            kept.Restore();
+            Assert.Equal(original.SerialNumber, kept.Value.SerialNumber);
         }
 
         [Fact]

@@ -34,6 +34,11 @@ namespace BRABEREN.Tests
             Assert.Equal(3, i);
             Assert.Equal(CoverageMode.After, series.FindLast(T0.AddDays(30), out i));
             Assert.Equal(3, i);
+
+            var close = new TimeSeries<SimpleEvent<int>>();
+            close.Add(new SimpleEvent<int>(T0.AddMilliseconds(500), 2));
+            close.Add(new SimpleEvent<int>(T0, 1));
+            Assert.Equal(new[] { 1, 2 }, new[] { close.At(0).Value, close.At(1).Value });
         }
 
         [Fact]

@@ -81,8 +81,9 @@ namespace BRABEREN.Tests
 
             v.RangeMax = 1;
             v.IsSuppressed = true;
-            v.Validation();
             Assert.Empty(Reasons(v));
+            v.IsSuppressed = false;
+            Assert.Equal(new[] { "ENTITY.DESK.PERM:RangeMin>RangeMax" }, Reasons(v));
         }
 
         [Fact]
