@@ -85,11 +85,10 @@ namespace BRABEREN.GridSystem
                 cellStart = bm.CellsStartInGlobal + (int)bm.Geometry.CellCount;
             }
 
-            // The mesh is connected to this instance before the version check. If this instance is
-            // sealed, the mesh points at the sealed instance and not at the returned copy.
-            mesh.Connect2GridSets(this, cellStart);
-
+            // The mesh is connected to the instance that the version check returns, which is a copy
+            // when this instance is sealed.
             var tmp = VersionControl();
+            mesh.Connect2GridSets(tmp, cellStart);
             tmp.meshDictionary[mesh.SerialNumber] = mesh;
 
 

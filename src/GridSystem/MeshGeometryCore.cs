@@ -19,8 +19,8 @@ namespace BRABEREN.GridSystem
 
         #region dll
         /// <summary>
-        /// Guards Dispose so the native grid is deleted at most once through this path;
-        /// DeleteCppGrid called directly does not set it.
+        /// Guards Dispose; DeleteCppGrid clears the handle, so the native grid is deleted at most
+        /// once either way.
         /// </summary>
         private bool disposed;
 
@@ -248,7 +248,9 @@ namespace BRABEREN.GridSystem
 
         public void DeleteCppGrid()
         {
-            DeleteGrid(_grid);
+            // The handle is cleared, so a later call or Dispose deletes nothing more.
+            if (_grid != IntPtr.Zero) DeleteGrid(_grid);
+            _grid = IntPtr.Zero;
         }
 
         #region convert

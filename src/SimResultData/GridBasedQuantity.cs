@@ -32,10 +32,10 @@ namespace BRABEREN.SimResultData
             // merged with them.
             if (isFirstFrame)
             {
-                // The first frame's Measurement objects themselves become the limits, so later
-                // SetSI calls write into them.
-                MinValue = lower;
-                MaxValue = upper;
+                // The first frame's extremes are copied, so widening the limits later leaves the
+                // frame's own extremes alone.
+                MinValue.SetSI(lower.GetSI());
+                MaxValue.SetSI(upper.GetSI());
                 return;
             }
             if (lower.Count > 0 && MinValue.GetSI() > lower.GetSI())

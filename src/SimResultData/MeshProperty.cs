@@ -169,8 +169,9 @@ namespace BRABEREN.SimResultData
         private void OnDeserializedMethod(System.Runtime.Serialization.StreamingContext context)
         {
             // Data and context are not serialized, so a deserialized frame is evaluated again on
-            // first access.
+            // first access, into data rebuilt from its measure.
             unCalculated = true;
+            if (measureCanPostponed != null) data = new Measurement(measureCanPostponed);
         }
         private long CaseSn;
         private int SubCaseId;

@@ -27,9 +27,8 @@ namespace BRABEREN.SimResultData
                     return null;
                 Measurement result = new Measurement(measurement.MeasureObject);
                 measurement.GetSI(out double[] val);
-                // Min on an empty array throws, so reading the extremes of a quantity with no
-                // values fails.
-                result.SetSI(val.Min());
+                // A quantity with no values gives NaN, as Measurement.MIN does.
+                result.SetSI(val is null ? double.NaN : val.Min());
                 return result;
             }
             set { }
@@ -42,7 +41,7 @@ namespace BRABEREN.SimResultData
                     return null;
                 Measurement result = new Measurement(measurement.MeasureObject);
                 measurement.GetSI(out double[] val);
-                result.SetSI(val.Max());
+                result.SetSI(val is null ? double.NaN : val.Max());
                 return result;
             }
             set { }

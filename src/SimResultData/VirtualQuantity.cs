@@ -185,10 +185,9 @@ namespace BRABEREN.SimResultData
             {
                 if (template.TryCast(fullname, out string expression))
                 {
-                    // A failed construction yields a null quantity while this method still returns
-                    // true.
+                    // A failed construction yields a null quantity, and the method returns false.
                     quantity = CreateVirtualQuantity(fullname, template.Qi, expression);
-                    return true;
+                    return quantity != null;
                 }
             }            
             return false;

@@ -360,7 +360,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_lbMole
         /// </summary>
-        internal static BasicPhysicalUnit u_lbMole = new BasicPhysicalUnit("lb-M", Constant.pound);
+        internal static BasicPhysicalUnit u_lbMole = new BasicPhysicalUnit("lb-M", Constant.pound * Constant.kilo);
 
 
 

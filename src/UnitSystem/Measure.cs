@@ -597,7 +597,7 @@ namespace BRABEREN.UnitSystem
                     // Index 3 is stb/stb for liquid; for gas the same index is stb/milleScf.
                     FVF_LIQUID.DefaultUnitId = 3;
                     FVF_GAS.DefaultUnitId = 3;
-                    GasOilRatio2Mass.DefaultUnitId = 2;
+                    GasOilRatio2Mass.DefaultUnitId = 3;
                     // Index 3 is milleScf/stb for GLR and the inverse stb/milleScf for LGR.
                     GLR.DefaultUnitId = 3;
                     LGR.DefaultUnitId = 3;

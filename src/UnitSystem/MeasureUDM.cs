@@ -49,12 +49,13 @@ namespace BRABEREN.UnitSystem
                 }
                 catch (Exception)
                 {
+                    // A run that failed halfway must not leave its variables for the next one.
+                    interpreter.DiscardInterpretation();
                 }
             }
 
-            // Merge sizes its map by the number of measures that succeeded, while indices come
-            // from instantiator positions; a skipped instantiator can therefore push a later index
-            // out of range.
+            // Merge sizes its map by the highest instantiator position that succeeded; a skipped
+            // position points at the first dimension.
             var measure = MeasureUDM.Merge(measuers.ToArray());
             // The default unit is whatever the last slot of the merged map points to.
             measure.DefaultUnitId = measure.UnitIndexInMeasureSystem[measure.UnitIndexInMeasureSystem.Length - 1];
@@ -71,7 +72,7 @@ namespace BRABEREN.UnitSystem
             var m = new MeasureUDM();
             // The map is indexed by unit index, and each slot holds the position of that unit's
             // dimension within this measure.
-            m.UnitIndexInMeasureSystem = new short[measures.Length];
+            m.UnitIndexInMeasureSystem = new short[measures.Length == 0 ? 0 : measures.Max(x => x.UnitIndexInMeasureSystem[0]) + 1];
             foreach (var measure in measures)
             {
                 var t = measure.dimensions[0];

@@ -218,8 +218,8 @@ namespace BRABEREN.UnitSystem
             // on the chosen unit; e.g. 0.0005 MPa counts as zero even though it is 500 Pa in SI.
             double thresholdZero = 1.0E-3;
             r.GetInUnit(out double[] r_i, r.CurrentUnitId);
-            var isBelowZero = new bool[r_i.Length];
-            for (int i = 0; i < r_i.Length; i++)
+            var isBelowZero = new bool[r.Count];
+            for (int i = 0; i < r.Count; i++)
             {
                 if (Math.Abs(r_i[i]) < thresholdZero)
                 {

@@ -190,7 +190,7 @@ namespace BRABEREN.UnitSystem
                             switch (temp2[i])
                             {
                                 case '0':
-                                    m_name += "°";
+                                    m_name += "⁰";
                                     break;
                                 case '1':
                                     m_name += "¹";

@@ -102,6 +102,11 @@ namespace BRABEREN.Tests
             var given = PillarFormat();
             Assert.Equal(given.coord, coord);
             Assert.Equal(given.zcorn, zcorn);
+
+            // The native grid is deleted once, however often it is released.
+            grid.Core.DeleteCppGrid();
+            grid.Core.DeleteCppGrid();
+            ((IDisposable)grid.Core).Dispose();
         }
 
         [Fact]

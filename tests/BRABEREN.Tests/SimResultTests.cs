@@ -5,6 +5,7 @@ using BRABEREN.Core;
 using BRABEREN.Management;
 using BRABEREN.SimResultData;
 using BRABEREN.UnitSystem;
+using BRABEREN.Utils;
 using Xunit;
 
 namespace BRABEREN.Tests
@@ -152,6 +153,10 @@ namespace BRABEREN.Tests
             Assert.Equal(new double[] { 4, 4 }, SI(q));
             Assert.Throws<NotSupportedException>(() => q.SetSI(1));
             Assert.Throws<NotSupportedException>(() => q.AppendInUnit(new double[] { 1 }, 0));
+
+            var empty = new StatisticsQuantityActual(Water);
+            Assert.True(double.IsNaN(empty.MinValue.GetSI()));
+            Assert.True(double.IsNaN(empty.MaxValue.GetSI()));
         }
 
         [Fact]
@@ -166,6 +171,8 @@ namespace BRABEREN.Tests
             Assert.Equal(0.5e6, q.MinValue.GetSI());
             Assert.Equal(6e6, q.MaxValue.GetSI());
             Assert.Equal(3, q.Count);
+            Assert.Equal(1e6, q.Get(0).MinValue.GetSI());
+            Assert.Equal(3e6, q.Get(0).MaxValue.GetSI());
 
             var frame = q.Get(1);
             frame.GetInUnit(out double[] mpa, 1);
@@ -240,6 +247,10 @@ namespace BRABEREN.Tests
             Assert.True(manager.Remove(1));
             Assert.Equal(1, manager.Count);
             Assert.False(manager.FindQuantity($"MDCI:GRID:MAIN:CUSTOM:{half}", out _));
+
+            manager.Add(Info(QuantitySource.SummDynamic, "GROUP", "¡", "", "", MeasureEnum.UNDETERMINED), "bad", "SDCA:GROUP:¡:RATE:OIL*");
+            Assert.False(manager.FindQuantity($"SDCI:GROUP:G1:CUSTOM:{manager[1].Qi.propertyName}", out q));
+            Assert.Null(q);
         }
 
         [Fact]
@@ -303,6 +314,9 @@ namespace BRABEREN.Tests
             Assert.Equal(0.5e6, half.MinValue.GetSI());
             Assert.Equal(3e6, half.MaxValue.GetSI());
             Assert.Equal(3e6, half.Get(1).MaxValue.GetSI());
+            Assert.Equal(2e6, half.Get(1).MinValue.GetSI());
+            // A frame read back from its serialized form is evaluated again.
+            Assert.Equal(new[] { 3e6, 2e6, 2.5e6 }, SI(half.Get(1).DeepCopyByBinary()));
             Assert.Throws<IndexOutOfRangeException>(() => half.Get(2));
         }
     }

@@ -57,6 +57,8 @@ namespace BRABEREN.Tests
             Assert.Equal(new[] { 1e5, 2e5 }, values);
             pressure.getData(values, 4);
             Assert.Equal(new[] { 100.0, 200.0 }, values);
+
+            Assert.Equal(453.59237, Measure.Convert(MeasureEnum.MOLES).getSIData(1, 2), 9);
         }
 
         [Fact]
@@ -264,6 +266,12 @@ namespace BRABEREN.Tests
             Assert.Equal(0.3048 / 86400, speed.getSIData(1, 1), 15);
 
             Assert.Throws<Exception>(() => MeasureUDM.Generate("L/", new List<IMeasurementInquirer> { metric }));
+
+            // An instantiator that fails halfway leaves nothing behind for the next one.
+            var partial = new Named().Add("L", metricLength);
+            var fieldOnly = MeasureUDM.Generate("L/T", new List<IMeasurementInquirer> { partial, field });
+            Assert.Equal(new List<string> { "ft·d⁻¹" }, fieldOnly.getUnitList());
+            Assert.Equal(new short[] { 0, 0 }, fieldOnly.UnitIndexInMeasureSystem);
         }
 
         [Fact]
