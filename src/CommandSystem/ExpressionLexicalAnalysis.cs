@@ -197,7 +197,7 @@ namespace BRABEREN.CommandSystem
         /// </summary>
         private static readonly char[] OPERATOR = "+-*/".ToArray();
         private static readonly char[] DELIMITER = "(),".ToArray();
-        private static readonly char[] BLACK = " \n\r\t".ToArray();
+        private static readonly char[] BLANK = " \n\r\t".ToArray();
 
         private Queue<char> reader;
         private char peek;
@@ -217,7 +217,7 @@ namespace BRABEREN.CommandSystem
                 // END is returned every time after exhaustion because peek stays TERMINATOR.
                 return new Token(TokenType.END, peek);
             }
-            else if (BLACK.Contains(this.peek))
+            else if (BLANK.Contains(this.peek))
             {
                 this.peek = MEANINGLESS;
                 // Whitespace is skipped by recursion, one frame per blank character.
@@ -258,8 +258,8 @@ namespace BRABEREN.CommandSystem
         /// </summary>
         private Token readNumber()
         {
-            bool pointer = false;
-            int positiveExponential = 0;
+            bool hasPoint = false;
+            int exponentState = 0;
             sb.Clear();
             sb.Append(peek);
 
@@ -276,39 +276,39 @@ namespace BRABEREN.CommandSystem
                     sb.Append(this.peek);
                     // State 1 means an "e" was just read; the first exponent digit moves it to 2
                     // so a later sign ends the number.
-                    if(positiveExponential == 1)
+                    if(exponentState == 1)
                     { 
-                        positiveExponential++; 
+                        exponentState++; 
                     }
                     continue;
                 }
                 else if (this.peek == '.')
                 {
                     sb.Append(this.peek);
-                    if (!pointer)
+                    if (!hasPoint)
                     {
-                        pointer = true;
+                        hasPoint = true;
                         continue;
                     }
                     else
                     {
-                        throw new Exception("Unrecognized Number: " + sb?.ToString());
+                        throw new Exception("Unrecognized Number: " + sb.ToString());
                     }
                 }
                 else if (this.peek == 'e' || this.peek == 'E')
                 {
                     sb.Append(this.peek);
-                    if (positiveExponential == 0)
+                    if (exponentState == 0)
                     {
-                        positiveExponential = 1;
+                        exponentState = 1;
                         continue;
                     }
                     else
                     {
-                        throw new Exception("Unrecognized Number: " + sb?.ToString());
+                        throw new Exception("Unrecognized Number: " + sb.ToString());
                     }
                 }
-                else if (positiveExponential == 1 && (this.peek == '+' || this.peek == '-'))
+                else if (exponentState == 1 && (this.peek == '+' || this.peek == '-'))
                 {
                     sb.Append(this.peek);
                     continue;
@@ -337,7 +337,7 @@ namespace BRABEREN.CommandSystem
                 if (this.peek == TERMINATOR
                     || OPERATOR.Contains(this.peek) 
                     || DELIMITER.Contains(this.peek)
-                    || BLACK.Contains(this.peek))
+                    || BLANK.Contains(this.peek))
                 {
                     break;
                 }

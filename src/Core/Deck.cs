@@ -162,8 +162,8 @@ namespace BRABEREN.Core
         /// </summary>
         internal void BaseCaseEvolution(long FamilySN, NumericalSimulationCase nsc)
         {
-            long dispersesImmortality = familyDict[FamilySN].ActivatedBaseCaseSn;
-            modelDict[dispersesImmortality].Discard();
+            long activatedBaseCaseSn = familyDict[FamilySN].ActivatedBaseCaseSn;
+            modelDict[activatedBaseCaseSn].Discard();
             familyDict[FamilySN].Evolution(nsc);
             modelDict.Add(nsc.SerialNumber, new Replacement<NumericalSimulationCase>(nsc));
             modelDict[nsc.SerialNumber].SetDataBaseInformation(DbInfoCache);

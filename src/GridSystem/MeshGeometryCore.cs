@@ -502,7 +502,7 @@ namespace BRABEREN.GridSystem
 
             // After handing data to the native grid, the managed copies are dropped and their
             // replacements discarded; read them again through TakeoverFromCppCore.
-            DisposeInCshape();
+            DisposeInCSharp();
         }
 
         #region dispose
@@ -510,7 +510,7 @@ namespace BRABEREN.GridSystem
         /// Nulls every array first, then discards each replacement; changing the order leaves the
         /// arrays set on objects about to be discarded.
         /// </summary>
-        internal void DisposeInCshape()
+        internal void DisposeInCSharp()
         {
             Cell2HalfBordersArray = null;
             Cell2HalfBordersStartArray = null;

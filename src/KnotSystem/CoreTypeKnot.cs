@@ -359,7 +359,7 @@ namespace BRABEREN.KnotSystem
                 st.Append(":(Value)");
             }
 
-            bool collect = true;
+            bool isEqual = true;
             for (int i = 0; i < ColumnCount; i++)
             {
                 Measurement pm = p[i];
@@ -376,7 +376,7 @@ namespace BRABEREN.KnotSystem
 
                 if (!string.Equals(r1, r2))
                 {
-                    collect = false;
+                    isEqual = false;
 
                     if (differences != null)
                     {
@@ -393,7 +393,7 @@ namespace BRABEREN.KnotSystem
             // differs.
             if (differences != null) differences.Add(st.ToString());
 
-            return collect;
+            return isEqual;
         }
         
         /// <summary>

@@ -55,8 +55,8 @@ namespace BRABEREN.KnotSystem
         {
             // The cache is tried first. The database load is attempted only when the key is absent
             // from the cache.
-            var obj = Knot.buffer.TryGetValue(sn, out Knot knot);
-            if (!obj &&
+            var cached = Knot.buffer.TryGetValue(sn, out Knot knot);
+            if (!cached &&
                 Replacement<InputDataWarehouse>.LoadSingleObjectFromDb(sn, out InputDataWarehouse input, DbInfo))
             {
                 Knot.AddCache(input);
@@ -292,17 +292,17 @@ namespace BRABEREN.KnotSystem
         /// <returns></returns>
         public override bool Implement(OutputDataWarehouse output)
         {
-            bool implicated = true;
+            bool implemented = true;
             if (Children != null)
             {
                 foreach (var child in Children)
                 {
                     // All children run even after one fails, and the result is true only if all
                     // succeed.
-                    implicated &= (child as Section).Implement(output);
+                    implemented &= (child as Section).Implement(output);
                 }
             }
-            return implicated;
+            return implemented;
         }
         #endregion
 

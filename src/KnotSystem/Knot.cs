@@ -361,17 +361,17 @@ namespace BRABEREN.KnotSystem
             children.Add(child);
 
 
-            var tempVariList = child.GetVariList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            var tempList = child.GetVariList();
+            if (tempList != null && tempList.Count > 0)
             {
-                foreach (var modi in tempVariList)
+                foreach (var vari in tempList)
                 {
-                    AddVari(modi);
+                    AddVari(vari);
                 }
             }
 
-            tempVariList = child.GetModiList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            tempList = child.GetModiList();
+            if (tempList != null && tempList.Count > 0)
             {
                 foreach (var modi in child.modiList)
                 {
@@ -379,8 +379,8 @@ namespace BRABEREN.KnotSystem
                 }
             }
 
-            tempVariList = child.GetIncompList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            tempList = child.GetIncompList();
+            if (tempList != null && tempList.Count > 0)
             {
                 foreach (var item in child.incompList)
                 {
@@ -394,17 +394,17 @@ namespace BRABEREN.KnotSystem
             if (!children.Contains(child)) return;
 
 
-            var tempVariList = child.GetVariList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            var tempList = child.GetVariList();
+            if (tempList != null && tempList.Count > 0)
             {
-                foreach (var modi in tempVariList)
+                foreach (var vari in tempList)
                 {
-                    this.RemoveVari(modi);
+                    this.RemoveVari(vari);
                 }
             }
 
-            tempVariList = child.GetModiList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            tempList = child.GetModiList();
+            if (tempList != null && tempList.Count > 0)
             {
                 foreach (var modi in child.modiList)
                 {
@@ -412,8 +412,8 @@ namespace BRABEREN.KnotSystem
                 }
             }
 
-            tempVariList = child.GetIncompList();
-            if (tempVariList != null && tempVariList.Count > 0)
+            tempList = child.GetIncompList();
+            if (tempList != null && tempList.Count > 0)
             {
                 foreach (var item in child.incompList)
                 {
@@ -465,8 +465,7 @@ namespace BRABEREN.KnotSystem
             // Copied first because each removal edits variList; each node removes itself, which
             // also updates every ancestor.
             if (variList == null) return;
-            var color = variList.ToArray();
-            foreach(var knot in color)
+            foreach(var knot in variList.ToArray())
             {
                 knot.RemoveVari(knot);
             }

@@ -325,13 +325,13 @@ namespace BRABEREN.KnotSystem
                 }
             }
             #region string
-            var currenUnitId = DefaultUnitId;
+            var defaultUnitId = DefaultUnitId;
 
             // Bounds are compared in the default unit as formatted strings, with NaN written as
             // "NaN". Two unset bounds therefore count as equal, which a direct double comparison
             // would not.
-            string currentValue = Method.Number2String(MeasureObject.getData(rangeMaxSI, currenUnitId), "NaN");
-            string anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMaxSI, currenUnitId), "NaN");
+            string currentValue = Method.Number2String(MeasureObject.getData(rangeMaxSI, defaultUnitId), "NaN");
+            string anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMaxSI, defaultUnitId), "NaN");
 
             if (string.Equals(currentValue, anotherValue) == false)
             {
@@ -340,21 +340,21 @@ namespace BRABEREN.KnotSystem
                 {
                     // Each entry is written as the other object's value, then an arrow, then this
                     // object's value.
-                    differences.Add(this.FullName + ":(RangeMax)(UnitId=" + currenUnitId + ")" + anotherValue + "→" + currentValue);
+                    differences.Add(this.FullName + ":(RangeMax)(UnitId=" + defaultUnitId + ")" + anotherValue + "→" + currentValue);
                 }
                 else
                 {
                     return E;
                 }
             }
-            currentValue = Method.Number2String(MeasureObject.getData(rangeMinSI, currenUnitId), "NaN");
-            anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMinSI, currenUnitId), "NaN");
+            currentValue = Method.Number2String(MeasureObject.getData(rangeMinSI, defaultUnitId), "NaN");
+            anotherValue = Method.Number2String(a.MeasureObject.getData(a.rangeMinSI, defaultUnitId), "NaN");
             if (string.Equals(currentValue, anotherValue)== false)
             {
                 E = false;
                 if (differences != null)
                 {
-                    differences.Add(this.FullName + ":(RangeMin)(UnitId=" + currenUnitId + ")" + anotherValue + "→" + currentValue);
+                    differences.Add(this.FullName + ":(RangeMin)(UnitId=" + defaultUnitId + ")" + anotherValue + "→" + currentValue);
                 }
                 else
                 {
@@ -374,14 +374,14 @@ namespace BRABEREN.KnotSystem
                 }
             }
             // Null and empty enum arrays both give an empty string, so they compare as equal.
-            currentValue = Method.NumberArray2String(enumValuesSI?.Select(x => MeasureObject.getData(x, currenUnitId)).ToArray(), "NaN");
-            anotherValue = Method.NumberArray2String(a.enumValuesSI?.Select(x => a.MeasureObject.getData(x, currenUnitId)).ToArray(), "NaN");
+            currentValue = Method.NumberArray2String(enumValuesSI?.Select(x => MeasureObject.getData(x, defaultUnitId)).ToArray(), "NaN");
+            anotherValue = Method.NumberArray2String(a.enumValuesSI?.Select(x => a.MeasureObject.getData(x, defaultUnitId)).ToArray(), "NaN");
             if (string.Equals(currentValue, anotherValue)==false)
             {
                 E = false;
                 if (differences != null)
                 {
-                    differences.Add(this.FullName + ":(EnumValues)(UnitId=" + currenUnitId + ")" + anotherValue + "→" + currentValue);
+                    differences.Add(this.FullName + ":(EnumValues)(UnitId=" + defaultUnitId + ")" + anotherValue + "→" + currentValue);
                 }
                 else
                 {

@@ -69,11 +69,11 @@ namespace BRABEREN.SimResultData
         public override int Count { get => props.Count; }
         public override void Append(double[] dataSegment)
         {
-            Measurement dataSegmentMeausurement = new Measurement(qi.measure);
+            Measurement dataSegmentMeasurement = new Measurement(qi.measure);
             // Raw values arrive in the import unit and are converted to SI on storage, so each
             // frame's min and max are compared in SI.
-            dataSegmentMeausurement.SetInUnit(dataSegment, qi.importUnitId);
-            MeshProperty frame = new MeshPropertyActual(qi, dataSegmentMeausurement);
+            dataSegmentMeasurement.SetInUnit(dataSegment, qi.importUnitId);
+            MeshProperty frame = new MeshPropertyActual(qi, dataSegmentMeasurement);
             props.Add(new Replacement<MeshProperty>(frame));
             LimitsRecalculate(frame, Count == 1);
             Modified = true;

@@ -32,12 +32,12 @@ namespace BRABEREN.TimeSeriesData
             }
 
             IEnumerable<DateTime> allDates = new DateTime[0];
-            foreach (TimeSeriesBase persistentTable in tSeries)
+            foreach (TimeSeriesBase series in tSeries)
             {
                 // Series whose ChangeOccurredDates is null are skipped.
-                if (persistentTable.ChangeOccurredDates != null)
+                if (series.ChangeOccurredDates != null)
                 {
-                    allDates = allDates.Concat(persistentTable.ChangeOccurredDates);
+                    allDates = allDates.Concat(series.ChangeOccurredDates);
                 }
             }
 

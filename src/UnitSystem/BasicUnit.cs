@@ -386,9 +386,9 @@ namespace BRABEREN.UnitSystem
         internal static BasicPhysicalUnit u_darcy = new BasicPhysicalUnit("D", Constant.darcy);
 
         /// <summary>
-        /// U_microDarcy
+        /// U_milliDarcy
         /// </summary>
-        internal static BasicPhysicalUnit u_microDarcy = new BasicPhysicalUnit("mD", Constant.darcy / 1000);
+        internal static BasicPhysicalUnit u_milliDarcy = new BasicPhysicalUnit("mD", Constant.darcy / 1000);
 
 
 

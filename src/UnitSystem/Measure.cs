@@ -369,7 +369,7 @@ namespace BRABEREN.UnitSystem
             PERMEABILITY.addDimension(new Dimension(new UnitNode(BasicUnit.u_meter, 2)));
             PERMEABILITY.addDimension(new Dimension(new UnitNode(BasicUnit.u_microMeter, 2)));
             PERMEABILITY.addDimension(new Dimension(new UnitNode(BasicUnit.u_darcy)));
-            PERMEABILITY.addDimension(new Dimension(new UnitNode(BasicUnit.u_microDarcy)));
+            PERMEABILITY.addDimension(new Dimension(new UnitNode(BasicUnit.u_milliDarcy)));
 
             FVF_LIQUID.Tag = MeasureEnum.FVF_LIQUID;
             FVF_LIQUID.addDimension(new Dimension(new UnitNode(BasicUnit.u_meter, 3)) / new Dimension(new UnitNode(BasicUnit.u_meter, 3)));
@@ -549,7 +549,7 @@ namespace BRABEREN.UnitSystem
                     TEMPERATURE.DefaultUnitId = 1;
                     ABS_TEMPERATURE.DefaultUnitId = 0;
                     VISCOSITY.DefaultUnitId = 1;
-                    // Index 3 is microdarcy, and all three systems share it.
+                    // Index 3 is millidarcy, and all three systems share it.
                     PERMEABILITY.DefaultUnitId = 3;
                     FVF_LIQUID.DefaultUnitId = 0;
                     FVF_GAS.DefaultUnitId = 0;

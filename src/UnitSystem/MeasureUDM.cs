@@ -32,7 +32,7 @@ namespace BRABEREN.UnitSystem
 
             // Each entry of measureInstantiators yields at most one measure, so the list can end
             // up shorter than the instantiator list.
-            var measuers = new List<MeasureUDM>();
+            var measures = new List<MeasureUDM>();
             for (int i = 0; i < measureInstantiators.Count; i++)
             {
                 try
@@ -45,7 +45,7 @@ namespace BRABEREN.UnitSystem
                     // The instantiator's position in the list is recorded as the unit index so
                     // Merge can place each dimension where it belongs.
                     md.UnitIndexInMeasureSystem = new short[] { (short)i };
-                    measuers.Add(md);
+                    measures.Add(md);
                 }
                 catch (Exception)
                 {
@@ -56,7 +56,7 @@ namespace BRABEREN.UnitSystem
 
             // Merge sizes its map by the highest instantiator position that succeeded; a skipped
             // position points at the first dimension.
-            var measure = MeasureUDM.Merge(measuers.ToArray());
+            var measure = MeasureUDM.Merge(measures.ToArray());
             // The default unit is whatever the last slot of the merged map points to.
             measure.DefaultUnitId = measure.UnitIndexInMeasureSystem[measure.UnitIndexInMeasureSystem.Length - 1];
             return measure;
