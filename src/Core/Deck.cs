@@ -23,7 +23,7 @@ namespace BRABEREN.Core
         private Deck() { }
 
         #region IIdentity
-        public long SerialNumber => 1L;
+        public long SerialNumber => Id;
         /// <summary>
         /// Always reports modified and ignores writes, so the deck is never skipped as unchanged
         /// when dumped.

@@ -23,9 +23,9 @@ namespace BRABEREN.KnotSystem
 
         public Knot()
         {
-            // 9 marks a sealed original; IsOriginal compares against it, so any other value means
-            // a derived, editable copy.
-            serialNumber = 9L;
+            // The empty serial number marks a sealed original; IsOriginal compares against it, so
+            // any other value means a derived, editable copy.
+            serialNumber = SerialNumberGenerator.EmptySN;
         }
         //注意调用会触发notify的子类定义需慎重
         public Knot(string nameStr) : this()
@@ -52,7 +52,7 @@ namespace BRABEREN.KnotSystem
         {
             get
             {
-                return serialNumber == 9L;
+                return serialNumber == SerialNumberGenerator.EmptySN;
             }
         }
 

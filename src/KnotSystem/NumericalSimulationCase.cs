@@ -146,9 +146,9 @@ namespace BRABEREN.KnotSystem
         /// <returns></returns>
         public long PostTreatmentToEvolve(bool evolut = true)
         {
-            // Only a base case can evolve. Other cases return the fixed code 9, the same value the
-            // non-evolving branch returns.
-            if (Category != CaseType.BaseCase) return 9;
+            // Only a base case can evolve. Other cases return the empty serial number, the same
+            // value the non-evolving branch returns.
+            if (Category != CaseType.BaseCase) return SerialNumberGenerator.EmptySN;
 
             Input.HookUp2Buffer();
             
@@ -173,7 +173,7 @@ namespace BRABEREN.KnotSystem
                 // Without evolution the clone replaces the input value in place, and the serial
                 // number is kept.
                 input.Replace(temp);
-                return 9;
+                return SerialNumberGenerator.EmptySN;
             }
         }
 

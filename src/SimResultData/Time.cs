@@ -9,7 +9,7 @@ namespace BRABEREN.SimResultData
         /// <summary>
         /// Unit id used to read time values in days when building dates.
         /// </summary>
-        private const short DayUnitId = 3;
+        private const short DayUnitId = Measure.DayInTime;
 
         private readonly DateTime startTime;
 

@@ -61,7 +61,7 @@ namespace BRABEREN.SimResultData
             var splited = fullname.Split(':');
             // Only a segment that is exactly the single wildcard character becomes a capture
             // group. A longer segment containing it stays literal.
-            if(splited[1].Length == 1 && splited[1][0] == '¿')
+            if(splited[1].Length == 1 && splited[1][0] == Core.QuantityInfo.ObjectClassWildCard)
             {
                 MatchType |= VirtualQuantityTemplate.WildMatchingType.ObjectClass;
                 // The class group is created first, so it is always regex group 1 when present.
@@ -72,7 +72,7 @@ namespace BRABEREN.SimResultData
             { 
                 objClass = splited[1];                
             }
-            if(splited[2].Length == 1 && splited[2][0] == '¡')
+            if(splited[2].Length == 1 && splited[2][0] == Core.QuantityInfo.ObjectNameWildCard)
             {
                 MatchType |= VirtualQuantityTemplate.WildMatchingType.ObjectName;
                 objName = "(.*)";
@@ -115,14 +115,14 @@ namespace BRABEREN.SimResultData
                     var beRepl = match.Groups[index].Value;
                     // Every occurrence of the placeholder in the template is replaced, not only
                     // the first.
-                    expression = expression.Replace('¿'.ToString(), beRepl);
+                    expression = expression.Replace(Core.QuantityInfo.ObjectClassWildCard.ToString(), beRepl);
                     index++;
                 }
 
                 if (MatchType.HasFlag(WildMatchingType.ObjectName) && match.Groups.Count > index)
                 {
                     var beRepl = match.Groups[index].Value;
-                    expression = expression.Replace('¡'.ToString(), beRepl);
+                    expression = expression.Replace(Core.QuantityInfo.ObjectNameWildCard.ToString(), beRepl);
                     index++;
                 }
                 return true;
@@ -141,7 +141,7 @@ namespace BRABEREN.SimResultData
     [Serializable]
     public class SharedVirtualQuantityManager : IIdentity
     {
-        public const long Id = 6;
+        public const long Id = Core.SerialNumberGenerator.SharedVirtualManagerSN;
         private List<VirtualQuantityTemplate> virtualQuantities = new List<VirtualQuantityTemplate>();
 
         public int Count { get => virtualQuantities.Count; }

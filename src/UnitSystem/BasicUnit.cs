@@ -56,7 +56,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// Percentage
         /// </summary>
-        internal static BasicPhysicalUnit u_pct = new BasicPhysicalUnit("%", 0.01);
+        internal static BasicPhysicalUnit u_pct = new BasicPhysicalUnit("%", Constant.centi);
 
         //***********Section of define unit of length 長さの定義
 
@@ -89,7 +89,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_feet
         /// </summary>
-        internal static BasicPhysicalUnit u_feet = new BasicPhysicalUnit("ft", 0.3048);
+        internal static BasicPhysicalUnit u_feet = new BasicPhysicalUnit("ft", Constant.feet);
 
         /// <summary>
         /// U_mile
@@ -151,22 +151,22 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_mL
         /// </summary>
-        internal static BasicPhysicalUnit u_mL = new BasicPhysicalUnit("mL", 0.001E-3);
+        internal static BasicPhysicalUnit u_mL = new BasicPhysicalUnit("mL", Constant.micro);
 
         /// <summary>
         /// U_liter
         /// </summary>
-        internal static BasicPhysicalUnit u_liter = new BasicPhysicalUnit("L", 0.001);
+        internal static BasicPhysicalUnit u_liter = new BasicPhysicalUnit("L", Constant.milli);
 
         /// <summary>
         /// U_IO4CubicMeter
         /// </summary>
-        internal static BasicPhysicalUnit u_IO4CubicMeter = new BasicPhysicalUnit("10⁴m³", 10000);
+        internal static BasicPhysicalUnit u_IO4CubicMeter = new BasicPhysicalUnit("10⁴m³", Constant.IO4);
 
         /// <summary>
         /// U_IO8CubicMeter
         /// </summary>
-        internal static BasicPhysicalUnit u_IO8CubicMeter = new BasicPhysicalUnit("10⁸m³", 100000000);
+        internal static BasicPhysicalUnit u_IO8CubicMeter = new BasicPhysicalUnit("10⁸m³", Constant.IO8);
 
         //***********Section of define unit of Industrial Volume
 
@@ -183,17 +183,17 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_megaStb
         /// </summary>
-        internal static BasicPhysicalUnit u_megaStb = new BasicPhysicalUnit("MMB", 1000000 * Constant.stb);
+        internal static BasicPhysicalUnit u_megaStb = new BasicPhysicalUnit("MMB", Constant.mega * Constant.stb);
 
         /// <summary>
         /// U_milleScf
         /// </summary>
-        internal static BasicPhysicalUnit u_milleScf = new BasicPhysicalUnit("Mscf", 1000 * Constant.scf);
+        internal static BasicPhysicalUnit u_milleScf = new BasicPhysicalUnit("Mscf", Constant.kilo * Constant.scf);
 
         /// <summary>
         /// U_megaMscf
         /// </summary>
-        internal static BasicPhysicalUnit u_megaMscf = new BasicPhysicalUnit("MMscf", 1000000 * Constant.scf);
+        internal static BasicPhysicalUnit u_megaMscf = new BasicPhysicalUnit("MMscf", Constant.mega * Constant.scf);
 
 
 
@@ -209,7 +209,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_ton
         /// </summary>
-        internal static BasicPhysicalUnit u_ton = new BasicPhysicalUnit("t", 1000);
+        internal static BasicPhysicalUnit u_ton = new BasicPhysicalUnit("t", Constant.kilo);
 
         /// <summary>
         /// U_IO4ton
@@ -224,7 +224,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_gram
         /// </summary>
-        internal static BasicPhysicalUnit u_gram = new BasicPhysicalUnit("g", 0.001);
+        internal static BasicPhysicalUnit u_gram = new BasicPhysicalUnit("g", Constant.milli);
 
         /// <summary>
         /// U_pound
@@ -284,12 +284,12 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_megaPascal
         /// </summary>
-        internal static BasicPhysicalUnit u_megaPascal = new BasicPhysicalUnit("MPa", 1000000);
+        internal static BasicPhysicalUnit u_megaPascal = new BasicPhysicalUnit("MPa", Constant.mega);
 
         /// <summary>
         /// U_kiloPascal
         /// </summary>
-        internal static BasicPhysicalUnit u_kiloPascal = new BasicPhysicalUnit("kPa", 1000);
+        internal static BasicPhysicalUnit u_kiloPascal = new BasicPhysicalUnit("kPa", Constant.kilo);
 
         /// <summary>
         /// U_bar
@@ -372,7 +372,7 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_cp
         /// </summary>
-        internal static BasicPhysicalUnit u_cp = new BasicPhysicalUnit("cp", 0.001);
+        internal static BasicPhysicalUnit u_cp = new BasicPhysicalUnit("cp", Constant.milli);
 
 
 
@@ -400,6 +400,6 @@ namespace BRABEREN.UnitSystem
         /// <summary>
         /// U_ppm
         /// </summary>
-        internal static BasicPhysicalUnit u_ppm = new BasicPhysicalUnit("ppm", 1E-6);
+        internal static BasicPhysicalUnit u_ppm = new BasicPhysicalUnit("ppm", Constant.micro);
     }
 }
