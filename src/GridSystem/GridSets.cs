@@ -257,7 +257,7 @@ namespace BRABEREN.GridSystem
             {
                 var aim = item as IReplacement;
                 // Members that do not implement IReplacement are skipped.
-                if (aim is IReplacement == true)
+                if (aim != null)
                 {
                     aim.SetDataBaseInformation(dbInfo);
                 }

@@ -88,7 +88,7 @@ namespace BRABEREN.GridSystem
 
         public bool Is(MeshAttribute attribute)
         {
-            return attributes.HasFlag(attribute) == true;
+            return attributes.HasFlag(attribute);
         }
         /// <summary>
         /// 从网格中（adressCode）索引到其所在的网格（GlobalIndex）

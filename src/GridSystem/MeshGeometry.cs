@@ -56,7 +56,7 @@ namespace BRABEREN.GridSystem
         public bool Valid(int localIndex)
         {
             // Throws when localIndex is outside the IsValid array.
-            return IsValid[localIndex] == true;
+            return IsValid[localIndex];
         }
         /// <summary>
         /// 判断某内部面两侧的网格坐标
@@ -124,7 +124,7 @@ namespace BRABEREN.GridSystem
             foreach (var item in R)
             {
                 var aim = item as IReplacement;
-                if (aim is IReplacement == true)
+                if (aim != null)
                 {
                     aim.SetDataBaseInformation(dbInfo);
                 }

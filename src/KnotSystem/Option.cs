@@ -91,7 +91,7 @@ namespace BRABEREN.KnotSystem
             get
             {
                 // A parent Section that is not rational forces false whatever isAct holds.
-                if (parent != null && parent is Section temp && !temp.Rational)//所有的关联上级往上都必须是理性的 // MOD 20210327
+                if (parent is Section temp && !temp.Rational)//所有的关联上级往上都必须是理性的 // MOD 20210327
                 {
                     return false;
                 }
@@ -113,7 +113,7 @@ namespace BRABEREN.KnotSystem
         /// </summary>
         public void ModifyActivationStatus(bool status)
         {
-            if (Parent != null && Parent is Section temp)
+            if (Parent is Section temp)
             {
                 temp.SetOptionState(Index, status);
             }

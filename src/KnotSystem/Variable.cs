@@ -259,9 +259,8 @@ namespace BRABEREN.KnotSystem
         /// </summary>
         protected override bool Equal(Knot another, ref List<string> differences)
         {
-            Boolean isEqual = true;
             //注意 先比较父类属性
-            return isEqual & base.Equal(another, ref differences) & EqualWithVars(another, ref differences);
+            return base.Equal(another, ref differences) & EqualWithVars(another, ref differences);
         }
         /// <summary>
         /// Assumes another is a Variable. Any other type makes a null, and the first property read

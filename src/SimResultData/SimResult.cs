@@ -82,7 +82,7 @@ namespace BRABEREN.SimResultData
 
         public string[] GetQuantitiesFullname()
         {
-            return resultsInfo.Keys.Select(str => str).ToArray();
+            return resultsInfo.Keys.ToArray();
         }
 
         public string[] GetRealQuantitiesFullname()
@@ -237,7 +237,7 @@ namespace BRABEREN.SimResultData
             if (Count != 0)
             {
                 //保证量的个数和时间的个数相同
-                Quantity q = (Quantity)GetQuantity(realQuantityFullname);
+                Quantity q = GetQuantity(realQuantityFullname);
                 if (q.Count != Count)
                 {
                     if(q is StatisticsQuantityActual qs)
