@@ -50,11 +50,11 @@ namespace BRABEREN.Core
             }
             else
             {
-                var t = Replacement<T>.LoadSingleObjectFromDb(sn, out var tt, dbinfo);
-                if (t)
+                var found = Replacement<T>.LoadSingleObjectFromDb(sn, out var loaded, dbinfo);
+                if (found)
                 {
-                    Add(sn, tt);
-                    return tt;
+                    Add(sn, loaded);
+                    return loaded;
                 }
                 else
                 {

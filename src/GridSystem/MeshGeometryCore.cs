@@ -155,8 +155,8 @@ namespace BRABEREN.GridSystem
         /// </summary>
         public void GetExternalBorder(int[] IsAct, out uint[] Surface, out uint[] CellIndex)
         {
-            var t = IsDenseGrid() ? 1 : 0;
-            var geometry = GetExternalPolygen(_grid, IsAct, t);
+            var useExactMethod = IsDenseGrid() ? 1 : 0;
+            var geometry = GetExternalPolygen(_grid, IsAct, useExactMethod);
             Surface = UintArrayConvert(geometry.HalfBorders);
             CellIndex = UintArrayConvert(geometry.IncidentCells);
         }

@@ -218,16 +218,16 @@ namespace BRABEREN.UnitSystem
             // on the chosen unit; e.g. 0.0005 MPa counts as zero even though it is 500 Pa in SI.
             double thresholdZero = 1.0E-3;
             r.GetInUnit(out double[] r_i, r.CurrentUnitId);
-            var isBelowZero = new bool[r.Count];
+            var isNearZero = new bool[r.Count];
             for (int i = 0; i < r.Count; i++)
             {
                 if (Math.Abs(r_i[i]) < thresholdZero)
                 {
-                    isBelowZero[i] = true;
+                    isNearZero[i] = true;
                 }
                 else
                 {
-                    isBelowZero[i] = false;
+                    isNearZero[i] = false;
                 }
             }
 
@@ -235,7 +235,7 @@ namespace BRABEREN.UnitSystem
             // infinities.
             if (l.Count > r.Count && r.Count == 1)
             {
-                if (!isBelowZero[0])
+                if (!isNearZero[0])
                 {
                     var val = 1 / r.value[0];
                     double[] newval = new double[l.Count];
@@ -256,7 +256,7 @@ namespace BRABEREN.UnitSystem
                 double[] newval = new double[r.Count];
                 for (int i = 0; i < r.Count; i++)
                 {
-                    if (isBelowZero[i])
+                    if (isNearZero[i])
                     {
                         // A near-zero divisor gives 0 for that element rather than Infinity or
                         // NaN.
@@ -274,7 +274,7 @@ namespace BRABEREN.UnitSystem
                 double[] newval = new double[l.Count];
                 for (int i = 0; i < l.Count; i++)
                 {
-                    if (isBelowZero[i])
+                    if (isNearZero[i])
                     {
                         newval[i] = 0;
                     }
